@@ -12,7 +12,9 @@ namespace trackingapp_appxam.Repositories
         Task<List<T>> GetAsync();
         Task<List<T>> GetAsyncByIds(IEnumerable<long> ids);
         Task<int> InsertAsync(IEnumerable<T> items);
+        Task<int> InsertAsync(T item);
         Task<int> UpdateAsync(IEnumerable<T> items);
+        Task<int> UpdateAsync(T item);
         Task<int> DeleteAsync(IEnumerable<long> ids);
         Task ClearAsync();
     }

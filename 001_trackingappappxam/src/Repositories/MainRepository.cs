@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using trackingapp_appxam.Exceptions;
 using trackingapp_appxam.Models;
 
 namespace trackingapp_appxam.Repositories

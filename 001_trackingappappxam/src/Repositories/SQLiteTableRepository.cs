@@ -71,9 +71,19 @@ namespace trackingapp_appxam.Repositories
             return this.conn.InsertAllAsync(items, true);
         }
 
+        public Task<int> InsertAsync(T item)
+        {
+            return this.conn.InsertAsync(item);
+        }
+
         public Task<int> UpdateAsync(IEnumerable<T> items)
         {
             return this.conn.UpdateAllAsync(items, true);
+        }
+
+        public Task<int> UpdateAsync(T item)
+        {
+            return this.conn.UpdateAsync(item);
         }
 
         public Task<int> DeleteAsync(IEnumerable<long> ids)

@@ -42,12 +42,12 @@ namespace trackingapp_appxam.Views
             {
                 if (!item.IsCollecting && item.EndTime > 0)
                 {
-                    DataSourcesManager.Instance.DisallowDataSourcesTracking(item.DataSource.Id);
+                    DataSourcesManager.Instance.DisallowDataSourcesTracking(new[] { item.DataSource.Id });
                     shouldUpdate = true;
                 }
                 else if (item.IsCollecting && item.EndTime == 0)
                 {
-                    DataSourcesManager.Instance.AllowDataSourcesTrackingTillNextEnd(item.DataSource.Id);
+                    DataSourcesManager.Instance.AllowDataSourcesTrackingTillNextEnd(new[] { item.DataSource.Id });
                     shouldUpdate = true;
                 }
             }
