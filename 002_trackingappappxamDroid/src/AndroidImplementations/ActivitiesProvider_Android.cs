@@ -10,6 +10,8 @@ using Android.Content;
 using Android.Gms.Location;
 using trackingapp_appxam.PlatformSpecificInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.ActivitiesProvider_Android))]
+
 namespace trackingapp_appxam.Droid.AndroidImplementations
 {
     public class ActivitiesProvider_Android : IActivitiesProvider

@@ -10,6 +10,8 @@ using Java.Lang;
 using trackingapp_appxam.PlatformSpecificInterfaces;
 using trackingapp_appxam.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.AppResetter_Android))]
+
 namespace trackingapp_appxam.Droid.AndroidImplementations
 {
     public class AppResetter_Android : IAppResetter

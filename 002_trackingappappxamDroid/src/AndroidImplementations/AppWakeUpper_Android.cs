@@ -7,6 +7,8 @@ using System;
 using Firebase.JobDispatcher;
 using trackingapp_appxam.PlatformSpecificInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.AppWakeUpper_Android))]
+
 namespace trackingapp_appxam.Droid.AndroidImplementations
 {
     public class AppWakeUpper_Android : IAppWakeUpper

@@ -4,6 +4,8 @@
 using trackingapp_appxam.PlatformSpecificInterfaces;
 using Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.DeviceInfoProvider_Android))]
+
 namespace trackingapp_appxam.Droid.AndroidImplementations
 {
     public class DeviceInfoProvider_Android : IDeviceInfoProvider

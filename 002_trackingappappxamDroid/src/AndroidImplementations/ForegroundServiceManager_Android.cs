@@ -7,6 +7,8 @@ using Android.Content;
 using Android.OS;
 using trackingapp_appxam.PlatformSpecificInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.ForegroundServiceManager_Android))]
+
 namespace trackingapp_appxam.Droid.AndroidImplementations
 {
     public class ForegroundServiceManager_Android : IForegroundServiceManager

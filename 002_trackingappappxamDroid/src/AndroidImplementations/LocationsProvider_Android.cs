@@ -11,6 +11,8 @@ using Android.Content.PM;
 using trackingapp_appxam.Services;
 using trackingapp_appxam.PlatformSpecificInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.LocationsProvider_Android))]
+
 namespace trackingapp_appxam.Droid.AndroidImplementations
 {
     public class LocationsProvider_Android : ILocationsProvider

@@ -10,6 +10,8 @@ using Android.Support.V4.Content;
 using Android.Views;
 using trackingapp_appxam.PlatformSpecificInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.PermissionManager_Android))]
+
 namespace trackingapp_appxam.Droid.AndroidImplementations
 {
     public class PermissionManager_Android : IPermissionManager

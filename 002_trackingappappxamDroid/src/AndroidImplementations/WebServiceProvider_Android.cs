@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using Android.App;
 using trackingapp_appxam.PlatformSpecificInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.WebServiceProvider_Android))]
+
 namespace trackingapp_appxam.Droid.AndroidImplementations
 {
     public class WebServiceProvider_Android : IWebServiceProvider

@@ -10,6 +10,8 @@ using Xamarin.Forms.Maps.Android;
 using Xamarin.Forms.Maps;
 using Android.Gms.Maps.Model;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CustomMap), typeof(CustomMapRenderer))]
+
 namespace trackingapp_appxam.Droid.AndroidRenderers
 {
     public class CustomMapRenderer : MapRenderer
