@@ -50,6 +50,23 @@ namespace Device
         }
     }
 
+    /// <summary>The phone's proxy setting: everything but this machine's own addresses goes through it.</summary>
+    class PhoneProxy : IWebProxy
+    {
+        readonly Uri proxy;
+
+        public PhoneProxy(Uri proxy)
+        {
+            this.proxy = proxy;
+        }
+
+        public ICredentials Credentials { get; set; }
+
+        public Uri GetProxy(Uri destination) => proxy;
+
+        public bool IsBypassed(Uri host) => host.IsLoopback;
+    }
+
     /// <summary>The phone with the one installed app.</summary>
     public class Phone
     {
@@ -72,7 +89,7 @@ namespace Device
             SystemServer.AssetsDir = Path.Combine(baseDir, "Assets");
             Directory.CreateDirectory(SystemServer.DataDir);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", SystemServer.DataDir);
-            HttpClient.DefaultProxy = new WebProxy(proxy);
+            HttpClient.DefaultProxy = new PhoneProxy(new Uri(proxy));
 
             SystemServer.Loop = new MainLoop();
             SystemServer.Loop.AfterEach = UpdateShownPage;
