@@ -244,6 +244,7 @@ namespace Device
             var top = TopPage();
             var tab = (top as TabbedPage)?.CurrentPage;
             foreach (var web in All(tab ?? top).OfType<WebView>()) { webViews.Attach(web); }
+            foreach (var map in All(tab ?? top).OfType<Xamarin.Forms.Maps.Map>()) { MapRenderer(map); }
             foreach (var page in new[] { top, tab }.Where(p => p != null && !p.IsPlatformEnabled))
             {
                 page.IsPlatformEnabled = true;

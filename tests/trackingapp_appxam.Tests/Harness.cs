@@ -102,6 +102,32 @@ namespace trackingapp_appxam.Tests
             return Do("tap Join");
         }
 
+        /// <summary>Waits until the condition holds (what the app sends may still be on its way), at most ten seconds.</summary>
+        public static bool WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed > TimeSpan.FromSeconds(10)) { return false; }
+                System.Threading.Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        /// <summary>The data values the backend kept for a source.</summary>
+        public List<JsonObject> ValuesOf(long sourceId)
+        {
+            lock (Store) { return Store.DataValues.Where(v => (long)v["dataCollectionSourceId"] == sourceId).ToList(); }
+        }
+
+        /// <summary>The Debug page's log, filtered by text.</summary>
+        public string Log(string filter)
+        {
+            Do("tap Debug");
+            Do("type Code " + filter);
+            return Do("tap Refresh log");
+        }
+
         void Quit()
         {
             if (device == null) { return; }

@@ -38,6 +38,7 @@ namespace trackingapp_appxam.Tests
             using (var phone = new Harness())
             {
                 Assert.Contains("tabs: [Home] Data Settings\n", phone.Join("PLAIN1"));
+                Assert.DoesNotContain("View GPS data", phone.Do("tap Data"));
             }
         }
 
