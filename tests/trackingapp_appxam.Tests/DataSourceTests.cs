@@ -94,23 +94,6 @@ namespace trackingapp_appxam.Tests
         }
 
         [Fact]
-        public void WithoutThePermissionGpsDoesNotStart()
-        {
-            using (var phone = new Harness())
-            {
-                phone.Do("deny");
-                phone.Do("type Experiment code DEBUG1");
-                phone.Do("tap Join");
-                phone.Do("tap Data");
-                phone.Do("toggle gps");
-                phone.Do("gps 50.85 4.35");
-
-                Assert.Contains("App does not have permission ACCESS_FINE_LOCATION", phone.Log("permission"));
-                Assert.Empty(phone.ValuesOf(3));
-            }
-        }
-
-        [Fact]
         public void EndTimesFollowTheCronAndTheDuration()
         {
             using (var phone = new Harness(e => { e[0]["dataSources"][0]["startCron"] = "0 0 8 * * ?"; e[0]["dataSources"][0]["duration"] = 36000; e[0]["dataSources"][1]["duration"] = 0; }))
@@ -139,7 +122,9 @@ namespace trackingapp_appxam.Tests
                 phone.Do("home");
                 phone.Do("open");
 
-                Assert.Contains("Datasource of type heartrate not supported.", phone.Log("heartrate"));
+                phone.Do("tap Debug");
+                phone.Do("type Code heartrate");
+                Assert.Contains("Datasource of type heartrate not supported.", phone.Do("tap Refresh log"));
             }
         }
     }

@@ -120,14 +120,6 @@ namespace trackingapp_appxam.Tests
             lock (Store) { return Store.DataValues.Where(v => (long)v["dataCollectionSourceId"] == sourceId).ToList(); }
         }
 
-        /// <summary>The Debug page's log, filtered by text.</summary>
-        public string Log(string filter)
-        {
-            Do("tap Debug");
-            Do("type Code " + filter);
-            return Do("tap Refresh log");
-        }
-
         void Quit()
         {
             if (device == null) { return; }

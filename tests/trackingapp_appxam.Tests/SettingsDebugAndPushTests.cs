@@ -84,7 +84,7 @@ namespace trackingapp_appxam.Tests
         }
 
         [Fact]
-        public void TheLogKeepsErrorsOnlyAndFilters()
+        public void WithoutThePermissionGpsDoesNotStartAndTheLogKeepsErrorsOnlyAndFilters()
         {
             using (var phone = new Harness())
             {
@@ -93,6 +93,7 @@ namespace trackingapp_appxam.Tests
                 phone.Do("tap Join");
                 phone.Do("tap Data");
                 phone.Do("toggle gps");
+                phone.Do("gps 50.85 4.35");
                 phone.Do("tap Debug");
 
                 var screen = phone.Do("tap Refresh log");
@@ -109,6 +110,7 @@ namespace trackingapp_appxam.Tests
                 phone.Do("tap Clear log");
                 phone.Do("type Code");
                 Assert.DoesNotContain("Start....", phone.Do("tap Refresh log"));
+                Assert.Empty(phone.ValuesOf(3));
             }
         }
 
