@@ -209,21 +209,13 @@ namespace Android.Content
 
         public string Action { get; private set; }
 
-        public ActivityFlags Flags { get; private set; }
-
-        public IDictionary<string, object> Extras => extras;
-
         public Intent SetAction(string action)
         {
             Action = action;
             return this;
         }
 
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
+        public Intent SetFlags(ActivityFlags flags) => this;
 
         public Intent PutExtra(string name, bool value) => Put(name, value);
 
@@ -249,7 +241,7 @@ namespace Android.Content
 
         public Intent Copy()
         {
-            var copy = new Intent(null, Component) { Action = Action, Flags = Flags };
+            var copy = new Intent(null, Component) { Action = Action };
             foreach (var extra in extras) { copy.extras[extra.Key] = extra.Value; }
             return copy;
         }
@@ -449,11 +441,8 @@ namespace Android.App
 
     public class NotificationManager : Java.Lang.Object
     {
-        public Dictionary<string, NotificationChannel> Channels { get; } = new Dictionary<string, NotificationChannel>();
-
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            Channels[channel.Id] = channel;
         }
 
         public void Cancel(int id)

@@ -182,7 +182,6 @@ namespace Firebase.JobDispatcher
         public JobTrigger Trigger { get; set; }
         public bool Recurring { get; set; }
         public bool ReplaceCurrent { get; set; }
-        public DateTime Scheduled { get; set; }
 
         public class Builder
         {
@@ -218,7 +217,6 @@ namespace Firebase.JobDispatcher
             lock (SystemServer.Jobs)
             {
                 var existing = SystemServer.Jobs.FindIndex(j => j.Tag == job.Tag);
-                job.Scheduled = DateTime.UtcNow;
                 if (existing < 0) { SystemServer.Jobs.Add(job); }
                 else if (job.ReplaceCurrent) { SystemServer.Jobs[existing] = job; }
             }

@@ -17,11 +17,9 @@ namespace Com.OneSignal
         /// <summary>The tags sent and not deleted.</summary>
         public Dictionary<string, string> Tags { get; } = new Dictionary<string, string>();
 
-        public string AppId { get; private set; }
-
         public Builder StartInit(string appId)
         {
-            return new Builder(this, appId);
+            return new Builder(this);
         }
 
         public void SendTag(string key, string value)
@@ -48,13 +46,11 @@ namespace Com.OneSignal
         public class Builder
         {
             readonly OneSignal oneSignal;
-            readonly string appId;
             NotificationOpened handler;
 
-            internal Builder(OneSignal oneSignal, string appId)
+            internal Builder(OneSignal oneSignal)
             {
                 this.oneSignal = oneSignal;
-                this.appId = appId;
             }
 
             public Builder HandleNotificationOpened(NotificationOpened handler)
@@ -65,7 +61,6 @@ namespace Com.OneSignal
 
             public void EndInit()
             {
-                oneSignal.AppId = appId;
                 oneSignal.openedHandler = handler;
             }
         }

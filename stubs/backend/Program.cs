@@ -99,7 +99,7 @@ namespace Backend
 
         static JsonObject Tagged(JsonObject item, long experimentId, HttpRequest request)
         {
-            var copy = JsonNode.Parse(item.ToJsonString()).AsObject();
+            var copy = item.DeepClone().AsObject();
             copy["_experimentId"] = experimentId;
             copy["_tracker"] = (string)request.Headers["tracker"];
             return copy;

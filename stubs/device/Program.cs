@@ -300,34 +300,30 @@ namespace Device
 
         void Walk(Element element, List<string> lines)
         {
-            if (element is VisualElement visual && !visual.IsVisible) { return; }
-            switch (element)
+            foreach (var shown in All(element))
             {
-                case ContentPage page: Walk(page.Content, lines); break;
-                case ScrollView scroll: Walk(scroll.Content, lines); break;
-                case ContentView content: Walk(content.Content, lines); break;
-                case Layout<View> layout:
-                    foreach (var child in layout.Children) { Walk(child, lines); }
-                    break;
-                case Label label:
-                    if (!string.IsNullOrEmpty(label.Text)) { lines.Add("label: " + label.Text.Replace("\n", "\n       ")); }
-                    break;
-                case Button button: lines.Add("button: " + button.Text); break;
-                case Entry entry: lines.Add("entry: " + entry.Placeholder + ": " + entry.Text); break;
-                case Switch toggle: lines.Add("switch: " + (toggle.IsToggled ? "on" : "off")); break;
-                case Image image: lines.Add("image: " + (image.Source as FileImageSource)?.File); break;
-                case ListView list:
-                    foreach (var cell in Rows(list))
-                    {
-                        lines.Add("row: " + string.Join(" | ", CellTexts(cell)));
-                    }
-                    break;
-                case Xamarin.Forms.Maps.Map map:
-                    var markers = MapRenderer(map)?.NativeMap?.Markers ?? new List<Android.Gms.Maps.Model.Marker>();
-                    lines.Add("map: " + markers.Count + " markers");
-                    lines.AddRange(markers.Select(m => FormattableString.Invariant($"marker: {m.Position.Latitude}, {m.Position.Longitude}")));
-                    break;
-                case WebView web: lines.AddRange(webViews.Screen(web)); break;
+                switch (shown)
+                {
+                    case Label label:
+                        if (!string.IsNullOrEmpty(label.Text)) { lines.Add("label: " + label.Text.Replace("\n", "\n       ")); }
+                        break;
+                    case Button button: lines.Add("button: " + button.Text); break;
+                    case Entry entry: lines.Add("entry: " + entry.Placeholder + ": " + entry.Text); break;
+                    case Switch toggle: lines.Add("switch: " + (toggle.IsToggled ? "on" : "off")); break;
+                    case Image image: lines.Add("image: " + (image.Source as FileImageSource)?.File); break;
+                    case ListView list:
+                        foreach (var cell in Rows(list))
+                        {
+                            lines.Add("row: " + string.Join(" | ", CellTexts(cell)));
+                        }
+                        break;
+                    case Xamarin.Forms.Maps.Map map:
+                        var markers = MapRenderer(map)?.NativeMap?.Markers ?? new List<Android.Gms.Maps.Model.Marker>();
+                        lines.Add("map: " + markers.Count + " markers");
+                        lines.AddRange(markers.Select(m => FormattableString.Invariant($"marker: {m.Position.Latitude}, {m.Position.Longitude}")));
+                        break;
+                    case WebView web: lines.AddRange(webViews.Screen(web)); break;
+                }
             }
         }
 
@@ -402,8 +398,7 @@ namespace Device
                 var dialog = dialogs[dialogs.Count - 1];
                 if (Matches(dialog.Accept, text) || Matches(dialog.Cancel, text))
                 {
-                    dialogs.Remove(dialog);
-                    dialog.SetResult(Matches(dialog.Accept, text));
+                    Answer(dialog, Matches(dialog.Accept, text));
                     return null;
                 }
                 return "no dialog button " + text;
@@ -461,25 +456,12 @@ namespace Device
         {
             if (atHome) { return "the app is not open"; }
             var content = ShownContent();
-            foreach (var list in All(content).OfType<ListView>())
+            var rows = All(content).OfType<ListView>().SelectMany(l => Rows(l).OfType<ViewCell>().Select(c => (Element)c.View)).Concat(All(content));
+            foreach (var row in rows.OfType<Layout<View>>())
             {
-                foreach (var cell in Rows(list).OfType<ViewCell>())
-                {
-                    var texts = new List<string>();
-                    Texts(cell.View, texts);
-                    var toggle = All(cell.View).OfType<Switch>().FirstOrDefault();
-                    if (toggle != null && texts.Any(t => Matches(t, text)))
-                    {
-                        toggle.IsToggled = !toggle.IsToggled;
-                        return null;
-                    }
-                }
-            }
-            foreach (var layout in All(content).OfType<Layout<View>>())
-            {
-                var toggle = layout.Children.OfType<Switch>().FirstOrDefault();
+                var toggle = row.Children.OfType<Switch>().FirstOrDefault();
                 var texts = new List<string>();
-                Texts(layout, texts);
+                Texts(row, texts);
                 if (toggle != null && texts.Any(t => Matches(t, text)))
                 {
                     toggle.IsToggled = !toggle.IsToggled;
@@ -489,13 +471,17 @@ namespace Device
             return "no switch beside " + text;
         }
 
+        void Answer(AlertArguments dialog, bool accept)
+        {
+            dialogs.Remove(dialog);
+            dialog.SetResult(accept);
+        }
+
         void Back()
         {
             if (dialogs.Count > 0)
             {
-                var dialog = dialogs[dialogs.Count - 1];
-                dialogs.Remove(dialog);
-                dialog.SetResult(false);
+                Answer(dialogs[dialogs.Count - 1], false);
             }
             else if (TopPage() != SystemServer.App?.MainPage)
             {

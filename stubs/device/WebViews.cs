@@ -47,8 +47,7 @@ namespace Device
         void Load(WebView webView)
         {
             if (!(webView.Source is HtmlWebViewSource source) || source.Html == null) { return; }
-            Interlocked.Increment(ref busy);
-            Task.Run(async () =>
+            Run(async () =>
             {
                 try
                 {
@@ -58,11 +57,7 @@ namespace Device
                 {
                     Console.Error.WriteLine("webview: " + e.Message);
                 }
-                finally
-                {
-                    loop.Touch();
-                    Interlocked.Decrement(ref busy);
-                }
+                return true;
             });
         }
 
