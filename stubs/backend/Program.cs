@@ -1,10 +1,11 @@
 // Stand-in for the study backend (the real server can't be had here): the routes the app's
-// HttpBaseRepository calls, with experiments read from a JSON file and what the app sends kept in
-// memory. Each change prints one line to standard output.
+// HttpBaseRepository calls, with experiments read from a JSON file on each request and what the app
+// sends kept in memory. Each change prints one line to standard output.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -17,7 +18,6 @@ namespace Backend
     /// <summary>What the backend keeps.</summary>
     public class Store
     {
-        public List<JsonObject> Experiments { get; } = new List<JsonObject>();
         public List<JsonObject> Trackers { get; } = new List<JsonObject>();
         public List<JsonObject> DataValues { get; } = new List<JsonObject>();
         public List<JsonObject> SurveyResults { get; } = new List<JsonObject>();
@@ -37,20 +37,22 @@ namespace Backend
             if (builder.Configuration["urls"] == null) { builder.WebHost.UseUrls("http://127.0.0.1:5080"); }
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var app = builder.Build();
-            var file = builder.Configuration["experiments"] ?? Path.Combine(AppContext.BaseDirectory, "experiments.json");
+            var file = builder.Configuration["experiments"]
+                ?? typeof(Server).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "ExperimentsFile").Value;
             var kept = new Store();
-            kept.Experiments.AddRange(JsonNode.Parse(File.ReadAllText(file)).AsArray().Select(e => e.AsObject()));
             store = kept;
             var api = app.MapGroup("/api/v1");
             long nextTrackerId = 1;
 
-            JsonObject ExperimentOf(long id) => kept.Experiments.FirstOrDefault(e => (long)e["experiment"]["id"] == id);
+            // Read for each request, so an edit of the file is served from the next request on.
+            IEnumerable<JsonObject> Experiments() => JsonNode.Parse(File.ReadAllText(file)).AsArray().Select(e => e.AsObject());
+            JsonObject ExperimentOf(long id) => Experiments().FirstOrDefault(e => (long)e["experiment"]["id"] == id);
 
             api.MapPost("/trackers/register/{code}", (string code, JsonObject tracker) =>
             {
                 lock (kept)
                 {
-                    var dto = kept.Experiments.FirstOrDefault(e => (string)e["experiment"]["code"] == code);
+                    var dto = Experiments().FirstOrDefault(e => (string)e["experiment"]["code"] == code);
                     if (dto == null) { return Results.NotFound("No experiment with code " + code); }
                     tracker["id"] = nextTrackerId++;
                     tracker["experimentId"] = (long)dto["experiment"]["id"];

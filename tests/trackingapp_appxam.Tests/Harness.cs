@@ -23,27 +23,35 @@ namespace trackingapp_appxam.Tests
         readonly WebApplication backend;
         readonly string dataDir = Path.Combine(Path.GetTempPath(), "device-test-" + Guid.NewGuid().ToString("N"));
         readonly string proxy;
+        readonly string experimentsFile;
         Process device;
 
         public Harness(Action<JsonArray> changeExperiments = null)
         {
-            var experiments = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "experiments.json"))).AsArray();
-            changeExperiments?.Invoke(experiments);
             Directory.CreateDirectory(dataDir);
-            var file = Path.Combine(dataDir, "experiments.json");
-            File.WriteAllText(file, experiments.ToJsonString());
+            experimentsFile = Path.Combine(dataDir, "experiments.json");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "experiments.json"), experimentsFile);
+            if (changeExperiments != null) { ChangeExperiments(changeExperiments); }
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             proxy = "http://127.0.0.1:" + port;
-            backend = Server.Create(new[] { "--urls", proxy, "--experiments", file }, out var store);
+            backend = Server.Create(new[] { "--urls", proxy, "--experiments", experimentsFile }, out var store);
             Store = store;
             backend.StartAsync().Wait();
             Screen = Start();
         }
 
         public Store Store { get; }
+
+        /// <summary>Edits the experiments file the backend was started with, as a user would.</summary>
+        public void ChangeExperiments(Action<JsonArray> change)
+        {
+            var experiments = JsonNode.Parse(File.ReadAllText(experimentsFile)).AsArray();
+            change(experiments);
+            File.WriteAllText(experimentsFile, experiments.ToJsonString());
+        }
 
         /// <summary>The last screen the device printed.</summary>
         public string Screen { get; private set; }

@@ -29,7 +29,7 @@ namespace trackingapp_appxam.Tests
             using (var phone = new Harness())
             {
                 phone.Join("DEBUG1");
-                phone.Store.Experiments[0]["surveys"].AsArray().Add(JsonNode.Parse("{\"id\":9,\"name\":\"Added\",\"code\":\"added\",\"experimentId\":1,\"json\":\"{}\"}"));
+                phone.ChangeExperiments(e => e[0]["surveys"].AsArray().Add(JsonNode.Parse("{\"id\":9,\"name\":\"Added\",\"code\":\"added\",\"experimentId\":1,\"json\":\"{}\"}")));
 
                 phone.Do("tap Settings");
                 phone.Do("tap Refresh config");
@@ -152,7 +152,7 @@ namespace trackingapp_appxam.Tests
             using (var phone = new Harness())
             {
                 Assert.Contains("tabs: [Home]", phone.Join("DEBUG1"));
-                phone.Store.Experiments[0]["surveys"].AsArray().Add(JsonNode.Parse("{\"id\":9,\"name\":\"Added\",\"code\":\"added\",\"experimentId\":1,\"json\":\"{}\"}"));
+                phone.ChangeExperiments(e => e[0]["surveys"].AsArray().Add(JsonNode.Parse("{\"id\":9,\"name\":\"Added\",\"code\":\"added\",\"experimentId\":1,\"json\":\"{}\"}")));
                 phone.Do("push {\"notificationAction\":\"NOTIFY_MESSAGE\",\"experimentOutdated\":true}");
                 phone.Do("tap Data");
                 Assert.Contains("row: Added", phone.Do("tap Home"));
