@@ -243,8 +243,9 @@ namespace Device
             if (atHome || ended != null) { return; }
             var top = TopPage();
             var tab = (top as TabbedPage)?.CurrentPage;
-            foreach (var web in All(tab ?? top).OfType<WebView>()) { webViews.Attach(web); }
-            foreach (var map in All(tab ?? top).OfType<Xamarin.Forms.Maps.Map>()) { MapRenderer(map); }
+            var shown = All(tab ?? top).ToList();
+            foreach (var web in shown.OfType<WebView>()) { webViews.Attach(web); }
+            foreach (var map in shown.OfType<Xamarin.Forms.Maps.Map>()) { MapRenderer(map); }
             foreach (var page in new[] { top, tab }.Where(p => p != null && !p.IsPlatformEnabled))
             {
                 page.IsPlatformEnabled = true;

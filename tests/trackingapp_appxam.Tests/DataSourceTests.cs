@@ -59,8 +59,9 @@ namespace trackingapp_appxam.Tests
         [Fact]
         public void AnExpiredSourceStopsOnAFiredWakeup()
         {
-            using (var phone = new Harness(e => { e[0]["dataSources"][2]["startCron"] = "* * * * * ?"; e[0]["dataSources"][2]["duration"] = 2; }))
+            using (var phone = new Harness())
             {
+                phone.ChangeExperiments(e => { e[0]["dataSources"][2]["startCron"] = "* * * * * ?"; e[0]["dataSources"][2]["duration"] = 2; });
                 phone.Join("DEBUG1");
                 phone.Do("tap Data");
                 Assert.Contains("notification:", phone.Do("toggle gps"));
@@ -96,8 +97,9 @@ namespace trackingapp_appxam.Tests
         [Fact]
         public void EndTimesFollowTheCronAndTheDuration()
         {
-            using (var phone = new Harness(e => { e[0]["dataSources"][0]["startCron"] = "0 0 8 * * ?"; e[0]["dataSources"][0]["duration"] = 36000; e[0]["dataSources"][1]["duration"] = 0; }))
+            using (var phone = new Harness())
             {
+                phone.ChangeExperiments(e => { e[0]["dataSources"][0]["startCron"] = "0 0 8 * * ?"; e[0]["dataSources"][0]["duration"] = 36000; e[0]["dataSources"][1]["duration"] = 0; });
                 phone.Join("DEBUG1");
                 phone.Do("tap Data");
                 phone.Do("toggle accelerometer");
@@ -116,8 +118,9 @@ namespace trackingapp_appxam.Tests
         [Fact]
         public void AnUnknownSourceTypeIsLogged()
         {
-            using (var phone = new Harness(e => e[0]["dataSources"].AsArray().Add(JsonNode.Parse("{\"id\":6,\"type\":\"heartrate\",\"startCron\":\"0 0 * * * ?\",\"duration\":3600}"))))
+            using (var phone = new Harness())
             {
+                phone.ChangeExperiments(e => e[0]["dataSources"].AsArray().Add(JsonNode.Parse("{\"id\":6,\"type\":\"heartrate\",\"startCron\":\"0 0 * * * ?\",\"duration\":3600}")));
                 phone.Join("DEBUG1");
                 phone.Do("home");
                 phone.Do("open");

@@ -26,12 +26,11 @@ namespace trackingapp_appxam.Tests
         readonly string experimentsFile;
         Process device;
 
-        public Harness(Action<JsonArray> changeExperiments = null)
+        public Harness()
         {
             Directory.CreateDirectory(dataDir);
             experimentsFile = Path.Combine(dataDir, "experiments.json");
             File.Copy(Path.Combine(AppContext.BaseDirectory, "experiments.json"), experimentsFile);
-            if (changeExperiments != null) { ChangeExperiments(changeExperiments); }
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
