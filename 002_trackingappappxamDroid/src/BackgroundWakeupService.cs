@@ -27,12 +27,12 @@ namespace trackingapp_appxam.Droid
 
         public override bool OnStartJob(IJobParameters jobParameters)
         {
-            Toast.MakeText(Application.Context, jobParameters.Tag, ToastLength.Long);
+            Toast.MakeText(Application.Context, jobParameters.Tag, ToastLength.Long).Show();
 
-            Wakeup();
+            Wakeup(jobParameters);
 
             // Returning true tells the dispatcher the job is still running, because the refresh
-            // continues on the background task.
+            // continues on the background task; Wakeup calls JobFinished when it is done.
             return true;
         }
 
@@ -44,7 +44,7 @@ namespace trackingapp_appxam.Droid
             return false;
         }
 
-        private void Wakeup()
+        private void Wakeup(IJobParameters jobParameters = null)
         {
             _ = Task.Run(async () =>
             {
@@ -64,6 +64,11 @@ namespace trackingapp_appxam.Droid
                 }
              
                 GC.Collect();
+
+                if (jobParameters != null)
+                {
+                    JobFinished(jobParameters, false);
+                }
             });
         }
     }

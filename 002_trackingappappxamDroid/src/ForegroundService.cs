@@ -26,13 +26,13 @@ namespace trackingapp_appxam.Droid
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            if (intent.Action.Equals("foreground.action.START_SERVICE"))
+            if (intent?.Action == "foreground.action.START_SERVICE")
             {
                 App.LogService.LogInfo("Start foreground service", false);
                 RegisterForegroundService();
                 IsRunning = true;
             }
-            else if (intent.Action.Equals("foreground.action.STOP_SERVICE"))
+            else if (intent?.Action == "foreground.action.STOP_SERVICE")
             {
                 App.LogService.LogInfo("Stop foreground service", false);
                 // The notification is posted once more here, then StopForeground(true) removes it

@@ -295,6 +295,18 @@ namespace Android.Content
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         public abstract void OnReceive(Context context, Intent intent);
+
+        /// <summary>Keeps the broadcast in progress (the device counts it as work) until Finish.</summary>
+        public PendingResult GoAsync()
+        {
+            SystemServer.Loop.OperationStarted();
+            return new PendingResult();
+        }
+
+        public class PendingResult
+        {
+            public void Finish() => SystemServer.Loop.OperationCompleted();
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -522,6 +534,12 @@ namespace Android.Widget
         public string Text { get; private set; }
 
         public static Toast MakeText(Android.Content.Context context, string text, ToastLength duration) => new Toast { Text = text };
+
+        /// <summary>Shows the text on the device's next screen.</summary>
+        public void Show()
+        {
+            lock (SystemServer.Toasts) { SystemServer.Toasts.Add(Text); }
+        }
     }
 }
 

@@ -155,6 +155,13 @@ namespace Firebase.JobDispatcher
         public abstract bool OnStopJob(IJobParameters jobParameters);
 
         public override IBinder OnBind(Intent intent) => null;
+
+        /// <summary>Ends a job that OnStartJob left running; a reschedule puts it back on the schedule.</summary>
+        public void JobFinished(IJobParameters jobParameters, bool needsReschedule)
+        {
+            lock (SystemServer.RunningJobs) { SystemServer.RunningJobs.Remove(jobParameters); }
+            if (needsReschedule) { new FirebaseJobDispatcher().Schedule((Job)jobParameters); }
+        }
     }
 
     public enum Lifetime
@@ -246,7 +253,11 @@ namespace Firebase.JobDispatcher
                 {
                     var service = (JobService)Activator.CreateInstance(job.Service);
                     service.OnCreate();
-                    service.OnStartJob(job);
+                    lock (SystemServer.RunningJobs) { SystemServer.RunningJobs.Add(job); }
+                    if (!service.OnStartJob(job))
+                    {
+                        lock (SystemServer.RunningJobs) { SystemServer.RunningJobs.Remove(job); }
+                    }
                 });
                 if (!job.Recurring)
                 {

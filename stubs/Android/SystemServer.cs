@@ -1,7 +1,7 @@
 // Stand-in for the Android system as the app's Android head uses it (no Android SDK or device
 // here): the main thread's loop, the installed package and its data folder, granted permissions,
 // running services, the ongoing notification, location and activity registrations and the
-// scheduled jobs. The device program (stubs/device) drives it.
+// scheduled and running jobs and the toasts shown. The device program (stubs/device) drives it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -149,6 +149,12 @@ namespace Android.OS
 
         public static List<Firebase.JobDispatcher.Job> Jobs { get; } = new List<Firebase.JobDispatcher.Job>();
 
+        /// <summary>Jobs whose service said it is still working, until it calls JobFinished.</summary>
+        public static List<Firebase.JobDispatcher.IJobParameters> RunningJobs { get; } = new List<Firebase.JobDispatcher.IJobParameters>();
+
+        /// <summary>Toasts shown since the device last printed the screen.</summary>
+        public static List<string> Toasts { get; } = new List<string>();
+
         static string PermissionsFile => Path.Combine(DataDir, "granted_permissions");
 
         /// <summary>Reads what the app was granted before.</summary>
@@ -236,6 +242,7 @@ namespace Android.OS
             Loop.Ended = true;
             SQLite.SQLiteAsyncConnection.ResetPool();
             Services.Clear();
+            lock (RunningJobs) { RunningJobs.Clear(); }
             Notifications.Clear();
             LocationRequests.Clear();
             ActivityRequests.Clear();

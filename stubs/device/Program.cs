@@ -288,6 +288,11 @@ namespace Device
             {
                 lines.Add("notification: " + notification.Title + " - " + notification.Text);
             }
+            lock (SystemServer.Toasts)
+            {
+                lines.AddRange(SystemServer.Toasts.Select(t => "toast: " + t));
+                SystemServer.Toasts.Clear();
+            }
             foreach (var dialog in dialogs)
             {
                 lines.Add("dialog: " + dialog.Title + ": " + dialog.Message + (dialog.Accept != null ? " [" + dialog.Accept + "]" : "") + " [" + dialog.Cancel + "]");
@@ -534,6 +539,8 @@ namespace Device
             {
                 for (var i = 0; i < count; i++)
                 {
+                    // A sensor delivers its readings some milliseconds apart, not all at once.
+                    if (i > 0) { Thread.Sleep(2); }
                     Xamarin.Essentials.Accelerometer.OnChanged(new Xamarin.Essentials.AccelerometerData(values[0], values[1], values[2]));
                 }
             });
@@ -556,6 +563,13 @@ namespace Device
                 foreach (var job in SystemServer.Jobs)
                 {
                     Console.WriteLine($"job: {job.Tag} window {job.Trigger?.WindowStart}-{job.Trigger?.WindowEnd}s {job.Service.Name}");
+                }
+            }
+            lock (SystemServer.RunningJobs)
+            {
+                foreach (var job in SystemServer.RunningJobs)
+                {
+                    Console.WriteLine($"running: {job.Tag}");
                 }
             }
         }

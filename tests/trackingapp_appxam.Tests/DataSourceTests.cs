@@ -70,6 +70,7 @@ namespace trackingapp_appxam.Tests
                 var screen = phone.Do("run-jobs");
 
                 Assert.DoesNotContain("notification:", screen);
+                Assert.True(Harness.WaitFor(() => !phone.Do("jobs").Contains("running:")));
                 phone.Do("gps 50.85 4.35");
                 Thread.Sleep(500);
                 Assert.Empty(phone.ValuesOf(3));

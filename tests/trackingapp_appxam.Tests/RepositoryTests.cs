@@ -30,7 +30,7 @@ namespace trackingapp_appxam.Tests
                 var tracker = new Tracker { Id = 1, Name = "t" };
                 var experiment = new Experiment { Id = 1 };
                 Settings.Set("backendUrl", "http://127.0.0.1:1/api/v1/");
-                Assert.Equal(1, await App.MainRepository.Persist(new[] { new DataValue { DataCollectionSourceId = 3, Ts = 1, Value = "{}" } }, tracker, experiment));
+                Assert.Equal(1, await App.MainRepository.Persist(new[] { new DataValue { DataCollectionSourceId = 3, Ts = 1, Value = "{}" }, new DataValue { DataCollectionSourceId = 3, Ts = 1, Value = "{}" } }, tracker, experiment));
                 Assert.Equal(1, await App.MainRepository.Persist(new[] { new LogLine { Message = "no route for this type" } }, tracker, experiment));
                 App.MainRepository.SetCurrentTracker(tracker);
                 App.MainRepository.SetCurrentExperiment(experiment);

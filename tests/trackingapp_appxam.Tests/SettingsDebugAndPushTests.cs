@@ -119,14 +119,16 @@ namespace trackingapp_appxam.Tests
         {
             using (var phone = new Harness())
             {
+                phone.ChangeExperiments(e => e[0]["dataSources"][2]["startCron"] = "bad");
                 phone.Do("allow");
                 Assert.Contains("button: Join", phone.Do("push {\"notificationAction\":\"START_TRACKING\",\"sourceIds\":\"1,2\"}"));
                 phone.Join("DEBUG1");
 
                 Assert.Contains("tabs: [Home]", phone.Do("push {\"notificationAction\":\"START_TRACKING\",\"sourceIds\":\"1,2\"} DECLINE"));
 
-                var screen = phone.Do("push {\"notificationAction\":\"START_TRACKING\",\"sourceIds\":\"1,2\"}");
+                var screen = phone.Do("push {\"notificationAction\":\"START_TRACKING\",\"sourceIds\":\"3,1,2\"}");
                 Assert.Contains("tabs: Home [Data]", screen);
+                Assert.Contains("dialog: Cron error: Cron expression bad cannot be parsed", screen);
                 Assert.Contains("row: accelerometer |  (till", screen);
                 Assert.Contains("row: activity |  (till", screen);
                 Assert.Contains("row: gps | [off]", screen);
@@ -147,7 +149,7 @@ namespace trackingapp_appxam.Tests
         }
 
         [Fact]
-        public void AnOutdatedExperimentIsRefreshedAndANotificationWithoutAnActionCrashesTheApp()
+        public void AnOutdatedExperimentIsRefreshedAndANotificationWithoutAnActionIsLogged()
         {
             using (var phone = new Harness())
             {
@@ -157,7 +159,10 @@ namespace trackingapp_appxam.Tests
                 phone.Do("tap Data");
                 Assert.Contains("row: Added", phone.Do("tap Home"));
 
-                Assert.Contains("app not running (crashed: Notification does not contain data field named 'notificationAction')", phone.Do("push {\"survey\":1}"));
+                Assert.Contains("tabs: [Home]", phone.Do("push {\"survey\":1}"));
+                phone.Do("tap Debug");
+                phone.Do("type Code NotificationHandler");
+                Assert.Contains("ERROR: NotificationHandler error: Notification does not contain data field named 'notificationAction'", phone.Do("tap Refresh log"));
             }
         }
     }

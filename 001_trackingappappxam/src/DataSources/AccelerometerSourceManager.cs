@@ -1,5 +1,6 @@
 #nullable enable
 
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -114,7 +115,20 @@ namespace trackingapp_appxam.DataSources
 
             if (toSend.Count > 0)
             {
-                await App.MainRepository.Persist(toSend, ExperimentManager.Instance.CurrentTracker, ExperimentManager.Instance.CurrentExperiment);
+                try
+                {
+                    await App.MainRepository.Persist(toSend, ExperimentManager.Instance.CurrentTracker, ExperimentManager.Instance.CurrentExperiment);
+                }
+                catch (Exception ex)
+                {
+                    // Put the readings back, so the next batch saves them.
+                    lock (this.mutex)
+                    {
+                        this.valuesToBeSent.InsertRange(0, toSend);
+                    }
+
+                    App.LogService.LogError($"Accelerometer persist error: {ex.Message}");
+                }
             }
         }
     }

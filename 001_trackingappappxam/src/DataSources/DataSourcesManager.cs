@@ -42,7 +42,7 @@ namespace trackingapp_appxam.DataSources
         /// Returns the end time of the currently allowed tracking, 0 if not allowed.
         /// </summary>
         /// <param name="id">The id of the data source.</param>
-        /// <returns>The unix timestamp (in seconds) of the end, or 0 if not allowed.</returns>
+        /// <returns>The unix timestamp (in milliseconds) of the end, or 0 if not allowed.</returns>
         public long GetDataSourceEndTime(long id)
         {
             return App.MainRepository.GetDataSourceTrackingEndTime(id);
@@ -51,7 +51,7 @@ namespace trackingapp_appxam.DataSources
         /// <summary>
         /// Allow for datasources to start tracking, and stop at the appropriate end period.
         /// </summary>
-        /// <param name="dataSourceEndTimes">The data source end times (in seconds).</param>
+        /// <param name="dataSourceEndTimes">The data source end times (in milliseconds).</param>
         public void AllowDataSourcesTracking(IDictionary<long, long> dataSourceEndTimes)
         {
             foreach (long dataSourceId in dataSourceEndTimes.Keys)
@@ -59,7 +59,7 @@ namespace trackingapp_appxam.DataSources
                 App.MainRepository.SetDataSourceTrackingEndTime(dataSourceId, dataSourceEndTimes[dataSourceId]);
             }
 
-            this.Update();
+            ((App)Application.Current).RefreshData();
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace trackingapp_appxam.DataSources
                     if (expr == null)
                     {
                         // Error logging message displayed in ParseCron
-                        return;
+                        continue;
                     }
 
                     DateTimeOffset? nextEnd = null;
@@ -138,7 +138,7 @@ namespace trackingapp_appxam.DataSources
                 App.MainRepository.SetDataSourceTrackingEndTime(dataSourceId, 0);
             }
 
-            this.Update();
+            ((App)Application.Current).RefreshData();
         }
 
         /// <summary>

@@ -40,45 +40,57 @@ namespace trackingapp_appxam.Notifications
         /// <param name="result">Arguments of a notification.</param>
         public async void HandleNotificationAsync(OSNotificationOpenedResult result)
         {
-            OSNotificationPayload resultPayload = result.notification.payload;
-            Dictionary<string, object> data = resultPayload.additionalData;
+            // This async void method is awaited by no one, so an error is logged here rather than
+            // left to crash the app.
+            try
+            {
+                OSNotificationPayload resultPayload = result.notification.payload;
+                Dictionary<string, object> data = resultPayload.additionalData;
 
-            if (data == null)
-            {
-                return;
-            }
+                if (data == null)
+                {
+                    return;
+                }
 
-            // Check if experiment is outdated
-            if (data.ContainsKey("experimentOutdated"))
-            {
-                bool experimentOutdated = Convert.ToBoolean(data["experimentOutdated"]);
+                // Check if experiment is outdated
+                if (data.ContainsKey("experimentOutdated"))
+                {
+                    bool experimentOutdated = Convert.ToBoolean(data["experimentOutdated"]);
 
-                // Update experiment configuration
-                await ExperimentManager.Instance.UpdateExperimentConfiguration();
-            }
+                    // Update experiment configuration
+                    if (experimentOutdated)
+                    {
+                        await ExperimentManager.Instance.UpdateExperimentConfiguration();
+                    }
+                }
 
-            if (!data.TryGetValue("notificationAction", out object action))
-            {
-                throw new Exception("Notification does not contain data field named 'notificationAction'");
-            }
+                if (!data.TryGetValue("notificationAction", out object action))
+                {
+                    throw new Exception("Notification does not contain data field named 'notificationAction'");
+                }
 
-            var actionStr = action.ToString();
+                var actionStr = action.ToString();
 
-            if (actionStr == "START_TRACKING")
-            {
-                await HandleStartTrackingNotification(result, data);
+                if (actionStr == "START_TRACKING")
+                {
+                    await HandleStartTrackingNotification(result, data);
+                }
+                else if (actionStr == "NOTIFY_SURVEY")
+                {
+                    await HandleNotifySurveyNotification(result, data);
+                }
+                else if (actionStr == "NOTIFY_MESSAGE")
+                {
+                    await HandleNotifyMessageNotification(result, data);
+                }
+                else
+                {
+                    throw new Exception("Notification does not contain data field named 'notificationAction'");
+                }
             }
-            else if (actionStr == "NOTIFY_SURVEY")
+            catch (Exception ex)
             {
-                await HandleNotifySurveyNotification(result, data);
-            }
-            else if (actionStr == "NOTIFY_MESSAGE")
-            {
-                await HandleNotifyMessageNotification(result, data);
-            }
-            else
-            {
-                throw new Exception("Notification does not contain data field named 'notificationAction'");
+                App.LogService?.LogError($"NotificationHandler error: {ex.Message}", true);
             }
         }
 

@@ -73,7 +73,7 @@ namespace trackingapp_appxam.Repositories
             var errorMessages = new List<string>();
             foreach (var task in tasks)
             {
-                var response = task.Result;
+                var response = task.Status == TaskStatus.RanToCompletion ? task.Result : null;
                 if (response != null && response.IsSuccessStatusCode)
                 {
                     var stringResult = await response.Content.ReadAsStringAsync();
@@ -91,7 +91,7 @@ namespace trackingapp_appxam.Repositories
                 }
                 else
                 {
-                    errorMessages.Add(await response?.Content.ReadAsStringAsync() ?? "Error while persisting task");
+                    errorMessages.Add(response != null ? await response.Content.ReadAsStringAsync() : "Error while persisting task");
                 }
             }
 

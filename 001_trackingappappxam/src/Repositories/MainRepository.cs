@@ -134,7 +134,7 @@ namespace trackingapp_appxam.Repositories
         {
             App.LogService.LogInfo($"Persisting {typeof(T).Name} ({items.Count()})");
 
-            if (typeof(T) is IUniqueConstraint)
+            if (typeof(IUniqueConstraint).IsAssignableFrom(typeof(T)))
             {
                 // This is done so first values wins. IntelligentInsert from Sqlite.net ignores conflicts.
                 items = items.Distinct(new UniqueConstraintEqualitycomparer<T>());
@@ -190,7 +190,7 @@ namespace trackingapp_appxam.Repositories
             // Get the items from local db.
             var table = await this.tableRepository.GetTable<T>();
             var itemsInDb = await table.GetAsyncByIds(ids);
-            if (typeof(T) is IUniqueConstraint)
+            if (typeof(IUniqueConstraint).IsAssignableFrom(typeof(T)))
                 itemsInDb = itemsInDb.Distinct(new UniqueConstraintEqualitycomparer<T>()).ToList();
 
             var tracker = GetCurrentTracker();
@@ -199,7 +199,7 @@ namespace trackingapp_appxam.Repositories
             {
                 // Persist
                 res = await this.baseRepository.Persist(itemsInDb, tracker, experiment);
-                if (res == 0 || res != ids.Count())
+                if (res == 0 || res != itemsInDb.Count)
                     throw new Exception("Synchronization of type " + typeof(T).Name + " did not fully succeed");
 
                 // Remove from UnpersistedItem.

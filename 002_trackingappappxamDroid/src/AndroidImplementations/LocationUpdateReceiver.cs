@@ -21,6 +21,8 @@ namespace trackingapp_appxam.Droid.AndroidImplementations
 
         public override async void OnReceive(Context context, Intent intent)
         {
+            // Keeps the broadcast active, and so the process alive, until the insert is done.
+            var pendingResult = GoAsync();
             try
             {
                 App.LogService.LogInfo("Location result received", false);
@@ -54,6 +56,10 @@ namespace trackingapp_appxam.Droid.AndroidImplementations
                 Dictionary<string, string> properties = new Dictionary<string, string>();
                 properties.Add("source", "LocationUpdateReceiver.OnReceive");
                 Crashes.TrackError(e, properties);
+            }
+            finally
+            {
+                pendingResult.Finish();
             }
         }
     }
