@@ -206,13 +206,13 @@ namespace trackingapp_appxam.DataSources
 
         private IDataSourceManager GetManager(DataSource source)
         {
-            IDataSourceManager? msm = dataSourceManagers.FirstOrDefault((m) => { return m.Type == source.Type; });
-            if (msm == null)
+            IDataSourceManager? manager = dataSourceManagers.FirstOrDefault((m) => { return m.Type == source.Type; });
+            if (manager == null)
             {
                 throw new Exception($"Datasource of type {source.Type} not supported.");
             }
 
-            return msm;
+            return manager;
         }
     }
 }

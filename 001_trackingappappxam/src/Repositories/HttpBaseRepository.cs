@@ -46,7 +46,7 @@ namespace trackingapp_appxam.Repositories
             SetRequestHeader(tracker);
 
             var backendUrl = Settings.Get("backendUrl");
-            var persistInfoForType = GetPersistInto<T>();
+            var persistInfoForType = GetPersistInfo<T>();
             var url = new Uri(backendUrl + persistInfoForType.Url.Replace("{experimentId}", experiment.Id.ToString()));
 
             var tasks = new List<Task<HttpResponseMessage>>();
@@ -125,7 +125,7 @@ namespace trackingapp_appxam.Repositories
             this.client.DefaultRequestHeaders.Add("tracker", tracker.Name);
         }
 
-        private PersistTypeInfo GetPersistInto<T>()
+        private PersistTypeInfo GetPersistInfo<T>()
         {
             if (!this.persistInfo.TryGetValue(typeof(T), out var info))
                     throw new Exception("Type " + typeof(T).Name + " can not be persisted.");

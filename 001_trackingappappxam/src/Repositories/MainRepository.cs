@@ -150,8 +150,8 @@ namespace trackingapp_appxam.Repositories
             catch // if we can't save it just save in DB and try again later.
             {
                 var unPersistedItems = items.Select(i => new UnpersistedItem { ItemId = i.Id, Type = typeof(T).FullName });
-                var table2 = await this.tableRepository.GetTable<UnpersistedItem>();
-                result = await table2.InsertAsync(unPersistedItems);
+                var unPersistedItemsTable = await this.tableRepository.GetTable<UnpersistedItem>();
+                result = await unPersistedItemsTable.InsertAsync(unPersistedItems);
             }
 
             return result;
@@ -163,8 +163,7 @@ namespace trackingapp_appxam.Repositories
             
             // Get list of unpersisted items
             var unPersistedItemsTable = await this.tableRepository.GetTable<UnpersistedItem>();
-            var typeName = nameof(SynchronizePushForType);
-            var synchronize_generic_method = this.GetType().GetMethod(typeName, BindingFlags.NonPublic | BindingFlags.Instance);
+            var synchronizeGenericMethod = this.GetType().GetMethod(nameof(SynchronizePushForType), BindingFlags.NonPublic | BindingFlags.Instance);
 
             var unPersistedItems = await unPersistedItemsTable.GetAsync();
             var groupedByType = unPersistedItems.GroupBy(upi => upi.Type);
@@ -173,8 +172,8 @@ namespace trackingapp_appxam.Repositories
             {
                 var type = Type.GetType(group.Key);
                 var unPersistedItemIds = group.Select(i => i.Id); // the items in the "UnpersistedItem" table.
-                var theItemIds = group.Select(i => i.ItemId); // the items that we need to sync to the server & will delete from local db.
-                result += await (Task<int>)synchronize_generic_method.MakeGenericMethod(type).Invoke(this, new object[] { theItemIds, unPersistedItemIds} );
+                var itemIds = group.Select(i => i.ItemId); // the items that we need to sync to the server & will delete from local db.
+                result += await (Task<int>)synchronizeGenericMethod.MakeGenericMethod(type).Invoke(this, new object[] { itemIds, unPersistedItemIds} );
             }
 
             App.LogService.LogInfo($"Synchronized {result} items.");

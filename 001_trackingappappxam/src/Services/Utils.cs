@@ -52,17 +52,17 @@ namespace trackingapp_appxam.Services
             }
         }
 
-        // Returns times in inverval (], so not the start time.
+        // Returns times in interval (], so not the start time.
         public static IEnumerable<DateTimeOffset> GetCronTimesBetween(CronExpression expression, DateTimeOffset start, DateTimeOffset end)
         {
-            DateTimeOffset? next_time = start;
+            DateTimeOffset? nextTime = start;
             while (true)
             {
-                next_time = expression.GetNextValidTimeAfter((DateTimeOffset)next_time);
-                if (next_time == null || (DateTimeOffset)next_time > end)
+                nextTime = expression.GetNextValidTimeAfter((DateTimeOffset)nextTime);
+                if (nextTime == null || (DateTimeOffset)nextTime > end)
                     break;
 
-                yield return (DateTimeOffset)next_time;
+                yield return (DateTimeOffset)nextTime;
             }
         }
     }

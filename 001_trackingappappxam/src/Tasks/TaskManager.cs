@@ -82,8 +82,8 @@ namespace trackingapp_appxam.Tasks
                 res.AddRange(await GetActiveTaskInstancesAfter(ToTask(tis), Services.Utils.DateTimeToUnixTime(DateTime.Now.AddDays(-7))));
             }
 
-            var finaLizedTasksTable = await App.TableRepository.GetTable<FinalizedTask_Storage>();
-            var finalizedTasks = await finaLizedTasksTable.GetAsync();
+            var finalizedTasksTable = await App.TableRepository.GetTable<FinalizedTask_Storage>();
+            var finalizedTasks = await finalizedTasksTable.GetAsync();
             var tasksActiveAndNotFinalized = new List<TaskInstance>();
             foreach (var taskInstance in res)
             {

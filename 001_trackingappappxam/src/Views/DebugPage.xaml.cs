@@ -124,14 +124,14 @@ namespace trackingapp_appxam.Views
 
         public async void InsertDataValue()
         {
-            var tracker_id = ExperimentManager.Instance.CurrentTracker.Id;
+            var trackerId = ExperimentManager.Instance.CurrentTracker.Id;
 
             var v1 = new DataValue
             {
                 Value = "{\"tracker_id\": 1,\"altitude\": 12,\"angle\": 16,\"lat\": 42.234,\"lng\": 4.9765,\"speed\": 1.4,\"accuracy\": 50,\"dt\": 152344563}",
                 Ts = Utils.CurrentUnixTime,
                 DataCollectionSourceId = 3,
-                TrackerId = tracker_id
+                TrackerId = trackerId
             };
 
             await App.MainRepository.Persist(new[] { v1 }, ExperimentManager.Instance.CurrentTracker, ExperimentManager.Instance.CurrentExperiment);
@@ -173,7 +173,7 @@ namespace trackingapp_appxam.Views
         {
             App.LogService.LogInfo("Collected gps point.", false);
 
-            var tracker_id = ExperimentManager.Instance.CurrentTracker.Id;
+            var trackerId = ExperimentManager.Instance.CurrentTracker.Id;
             var dataValues = new List<DataValue>();
 
             foreach (var gpsVal in gpsValues)
@@ -183,7 +183,7 @@ namespace trackingapp_appxam.Views
                     Value = JsonConvert.SerializeObject(gpsVal),
                     Ts = Utils.CurrentUnixTime,
                     DataCollectionSourceId = sourceId,
-                    TrackerId = tracker_id
+                    TrackerId = trackerId
                 });
             }
             await App.MainRepository.Persist(dataValues, ExperimentManager.Instance.CurrentTracker, ExperimentManager.Instance.CurrentExperiment);

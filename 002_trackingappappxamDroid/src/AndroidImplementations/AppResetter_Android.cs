@@ -18,11 +18,11 @@ namespace trackingapp_appxam.Droid.AndroidImplementations
     {
         public Task ResetApp()
         {
-            ActivityManager actvityManager = (ActivityManager)MainActivity.Current.GetSystemService(Context.ActivityService);
+            ActivityManager activityManager = (ActivityManager)MainActivity.Current.GetSystemService(Context.ActivityService);
             string processName = MainActivity.Current.ApplicationInfo.ProcessName;
             string mainProcessName = MainActivity.Current.PackageManager.GetActivityInfo(MainActivity.Current.ComponentName, 0).ProcessName;
 
-            foreach (var process in actvityManager.RunningAppProcesses)
+            foreach (var process in activityManager.RunningAppProcesses)
             {
                 // A process is killed only if its name begins with the application's process name
                 // and is not the main activity's process. Example: with app process "p", "p:bg" is
