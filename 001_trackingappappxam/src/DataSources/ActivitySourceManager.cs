@@ -45,7 +45,7 @@ namespace trackingapp_appxam.DataSources
                 // Retrieve activity interval.
                 try
                 {
-                    interval = (JsonConvert.DeserializeObject<ActivitySourceProperties>(dataSource.Properties)).activity_interval * 1000;
+                    interval = JsonConvert.DeserializeObject<ActivitySourceProperties>(dataSource.Properties).activity_interval * 1000;
                 }
                 catch
                 {

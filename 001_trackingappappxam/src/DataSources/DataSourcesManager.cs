@@ -159,7 +159,6 @@ namespace trackingapp_appxam.DataSources
                 HashSet<DataSource> runningDataSources = new HashSet<DataSource>();
                 foreach (DataSource source in ds)
                 {
-                    source.Id.ToString();
                     long t = App.MainRepository.GetDataSourceTrackingEndTime(source.Id);
                     if (currentTs > t)
                     {
@@ -171,7 +170,7 @@ namespace trackingapp_appxam.DataSources
                         runningDataSources.Add(source);
 
                         // Offset it a little to make sure tracking still runs after wakeup.
-                        this.appWakeUpper?.ScheduleWakeup((t + 10000));
+                        this.appWakeUpper?.ScheduleWakeup(t + 10000);
                     }
                 }
 

@@ -43,7 +43,7 @@ namespace trackingapp_appxam.DataSources
                 // Retrieve gps interval.
                 try
                 {
-                    interval = (JsonConvert.DeserializeObject<GpsSourceProperties>(dataSource.Properties)).gps_interval * 1000;
+                    interval = JsonConvert.DeserializeObject<GpsSourceProperties>(dataSource.Properties).gps_interval * 1000;
                 }
                 catch
                 {

@@ -33,8 +33,7 @@ namespace trackingapp_appxam.Repositories
             if (response.IsSuccessStatusCode)
             {
                 var jsonString = await response.Content.ReadAsStringAsync();
-                var EventDto = JsonConvert.DeserializeObject<ExperimentDto>(jsonString);
-                return EventDto;
+                return JsonConvert.DeserializeObject<ExperimentDto>(jsonString);
             }
 
             var error = await response.Content.ReadAsStringAsync();
@@ -111,8 +110,7 @@ namespace trackingapp_appxam.Repositories
             if (response.IsSuccessStatusCode)
             {
                 var jsonString = await response.Content.ReadAsStringAsync();
-                var retTracker = JsonConvert.DeserializeObject<Tracker>(jsonString);
-                return retTracker;
+                return JsonConvert.DeserializeObject<Tracker>(jsonString);
             }
 
             var error = await response.Content.ReadAsStringAsync();

@@ -32,10 +32,9 @@ namespace trackingapp_appxam.Repositories
 
         public Task<Tracker> InsertTrackerForExperimentCode(Tracker tracker, string experimentCode)
         {
-            var tracker2 = tracker;
             tracker.ExperimentId = experimentDto.Experiment.Id;
-            tracker2.Id = 1;
-            return Task.FromResult(tracker2);
+            tracker.Id = 1;
+            return Task.FromResult(tracker);
         }
     }
 }

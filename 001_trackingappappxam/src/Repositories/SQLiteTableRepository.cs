@@ -26,7 +26,7 @@ namespace trackingapp_appxam.Repositories
         public async Task<ITable<T>> GetTable<T>() where T : IIdentifiable, new()
         {
             await this.conn.CreateTableAsync<T>();
-            return (SQLiteTable<T>)(this.cachedTables.GetOrAdd(typeof(T), new SQLiteTable<T>(this.conn)));
+            return (SQLiteTable<T>)this.cachedTables.GetOrAdd(typeof(T), new SQLiteTable<T>(this.conn));
         }
     }
 
@@ -56,9 +56,7 @@ namespace trackingapp_appxam.Repositories
 
                 if (chunkResult.Count >= 100 || i == idsList.Count - 1)
                 {
-                    var batch = chunkResult;
-                    var wut = await this.conn.Table<T>().Where(item => batch.Contains(item.Id)).ToListAsync();
-                    retList.AddRange(wut);
+                    retList.AddRange(await this.conn.Table<T>().Where(item => chunkResult.Contains(item.Id)).ToListAsync());
                     chunkResult.Clear();
                 }
             }
@@ -89,7 +87,7 @@ namespace trackingapp_appxam.Repositories
         public Task<int> DeleteAsync(IEnumerable<long> ids)
         {
             HashSet<long> allIds = new HashSet<long>(ids);
-            return this.conn.Table<T>().DeleteAsync(item => allIds.Contains(((IIdentifiable)item).Id));
+            return this.conn.Table<T>().DeleteAsync(item => allIds.Contains(item.Id));
         }
 
 

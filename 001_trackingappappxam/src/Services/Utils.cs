@@ -46,7 +46,7 @@ namespace trackingapp_appxam.Services
             }
             catch (Exception e)
             {
-                var res = Application.Current.MainPage.DisplayAlert("Cron error", $"Cron expression {expression} cannot be parsed: {e.Message}", "OK");
+                Application.Current.MainPage.DisplayAlert("Cron error", $"Cron expression {expression} cannot be parsed: {e.Message}", "OK");
                 // don't await this, intended.
                 return null;
             }

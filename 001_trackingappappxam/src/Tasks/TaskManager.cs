@@ -60,9 +60,8 @@ namespace trackingapp_appxam.Tasks
         public async Task<int> DeleteTasksByType(Type type)
         {
             var tableRepo = await App.TableRepository.GetTable<Task_Storage>();
-            var idsToBeRemoved = (await tableRepo.GetAsync()).ToArray().Where(t => t.TaskType == type.ToString()).Select(t => t.Id).ToArray();
-            var removedRows = await tableRepo.DeleteAsync(idsToBeRemoved);
-            return removedRows;
+            var idsToBeRemoved = (await tableRepo.GetAsync()).Where(t => t.TaskType == type.ToString()).Select(t => t.Id).ToArray();
+            return await tableRepo.DeleteAsync(idsToBeRemoved);
         }
 
         public async Task FinalizeTaskInstance(TaskInstance taskInstance)
@@ -87,7 +86,7 @@ namespace trackingapp_appxam.Tasks
             var tasksActiveAndNotFinalized = new List<TaskInstance>();
             foreach (var taskInstance in res)
             {
-                var isFinalized = finalizedTasks.Any(ft => !(ft.TaskType != taskInstance.TaskType.ToString() || ft.CreatedTs != taskInstance.CreatedTs || ft.Key != taskInstance.Task.Key));
+                var isFinalized = finalizedTasks.Any(ft => ft.TaskType == taskInstance.TaskType.ToString() && ft.CreatedTs == taskInstance.CreatedTs && ft.Key == taskInstance.Task.Key);
                 if(!isFinalized) tasksActiveAndNotFinalized.Add(taskInstance);
             }
 
