@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Com.OneSignal;
 using Xamarin.Forms;
 using trackingapp_appxam.Models;
+using trackingapp_appxam.PlatformSpecificInterfaces;
 using trackingapp_appxam.Services;
 using trackingapp_appxam.Tasks;
 
@@ -33,7 +35,7 @@ namespace trackingapp_appxam
             OneSignal.Current.DeleteTag("experimentCode");
 
             // Reset app UI to force login before accessing app features
-            var resetter = DependencyService.Get<trackingapp_appxam.PlatformSpecificInterfaces.IAppResetter>();
+            var resetter = DependencyService.Get<IAppResetter>();
             resetter.ResetApp();
         }
 
@@ -125,10 +127,10 @@ namespace trackingapp_appxam
         public Tracker CurrentTracker => App.MainRepository.GetCurrentTracker();
 
         /// <summary>Returns the surveys of the current experiment this app got.</summary>
-        public System.Collections.Generic.IEnumerable<Survey> CurrentSurveys => App.MainRepository.GetCurrentSurveys();
+        public IEnumerable<Survey> CurrentSurveys => App.MainRepository.GetCurrentSurveys();
 
         /// <summary>Returns the data sources of the current experiment this app got.</summary>
-        public System.Collections.Generic.IEnumerable<DataSource> CurrentDataSources => App.MainRepository.GetCurrentDataSources();
+        public IEnumerable<DataSource> CurrentDataSources => App.MainRepository.GetCurrentDataSources();
 
         /// <summary>
         /// Delete all scheduled background tasks and reschedule them as defined in experiment configuration.

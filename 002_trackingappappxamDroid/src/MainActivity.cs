@@ -59,10 +59,10 @@ namespace trackingapp_appxam.Droid
             // them before adding them, and each error is reported once.
             AppDomain.CurrentDomain.UnhandledException -= CurrentDomainOnUnhandledException;
             TaskScheduler.UnobservedTaskException -= TaskSchedulerOnUnobservedTaskException;
-            Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
+            AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
             TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
-            Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
+            AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
 
             JobDispatcher = FirebaseJobDispatcherHelpers.CreateJobDispatcher(Application.Context);
         }
@@ -83,7 +83,7 @@ namespace trackingapp_appxam.Droid
             }
         }
 
-        private static void AndroidEnvironment_UnhandledExceptionRaiser(object sender, Android.Runtime.RaiseThrowableEventArgs e)
+        private static void AndroidEnvironment_UnhandledExceptionRaiser(object sender, RaiseThrowableEventArgs e)
         {
             var exc = new Exception("AndroidEnvironmentOnUnhandledException", e.Exception);
             LogUnhandledException(exc);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
@@ -51,7 +52,7 @@ namespace trackingapp_appxam.Components
             double maxLat = this.RouteCoordinates.Select(c => c.Latitude).Max();
             double minLat = this.RouteCoordinates.Select(c => c.Latitude).Min();
 
-            this.MoveToRegion(new MapSpan(new Position((maxLat + minLat) / 2.0, (minLng + maxLng) / 2.0), System.Math.Abs(maxLat - minLat) * 1.2, System.Math.Abs(maxLng - minLng) * 1.2));
+            this.MoveToRegion(new MapSpan(new Position((maxLat + minLat) / 2.0, (minLng + maxLng) / 2.0), Math.Abs(maxLat - minLat) * 1.2, Math.Abs(maxLng - minLng) * 1.2));
         }
     }
 }

@@ -78,7 +78,7 @@ namespace trackingapp_appxam.Tasks
             var res = new List<TaskInstance>();
             foreach (var tis in storedTasks)
             {
-                res.AddRange(await GetActiveTaskInstancesAfter(ToTask(tis), Services.Utils.DateTimeToUnixTime(DateTime.Now.AddDays(-7))));
+                res.AddRange(await GetActiveTaskInstancesAfter(ToTask(tis), Utils.DateTimeToUnixTime(DateTime.Now.AddDays(-7))));
             }
 
             var finalizedTasksTable = await App.TableRepository.GetTable<FinalizedTask_Storage>();
@@ -123,10 +123,10 @@ namespace trackingapp_appxam.Tasks
             if (isCron)
             {
                 var timezone = ExperimentManager.Instance?.CurrentExperiment?.Timezone;
-                var cronExpression = Services.Utils.ParseCron(task.ExecutionCron, timezone);
+                var cronExpression = Utils.ParseCron(task.ExecutionCron, timezone);
                 if (cronExpression == null) return new List<TaskInstance>();
-                var cronTimes = Services.Utils.GetCronTimesBetween(cronExpression, new DateTimeOffset(Services.Utils.UnixTimeToDateTime(Math.Max(fromTimeMs, taskOffset))), new DateTimeOffset(Services.Utils.UnixTimeToDateTime(now)));
-                fireTimes.AddRange(cronTimes.Select(Services.Utils.DateTimeOffsetToUnixTime));
+                var cronTimes = Utils.GetCronTimesBetween(cronExpression, new DateTimeOffset(Utils.UnixTimeToDateTime(Math.Max(fromTimeMs, taskOffset))), new DateTimeOffset(Utils.UnixTimeToDateTime(now)));
+                fireTimes.AddRange(cronTimes.Select(Utils.DateTimeOffsetToUnixTime));
             }
             else
             {

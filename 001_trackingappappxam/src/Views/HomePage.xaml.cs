@@ -7,8 +7,8 @@ namespace trackingapp_appxam.Views {
     using trackingapp_appxam.Tasks;
     
     
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class HomePage : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class HomePage : ContentPage {
 
         public ObservableCollection<TaskInstance> TodoCollection { get; } = new ObservableCollection<TaskInstance>();
 

@@ -5,8 +5,8 @@ namespace trackingapp_appxam.Views {
     using Xamarin.Forms.Xaml;
 
 
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class MapTrajectoryPage : global::Xamarin.Forms.ContentPage {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MapTrajectoryPage : ContentPage {
 
         public MapTrajectoryPage(List<Position> routePoints) {
             InitializeComponent();

@@ -11,12 +11,12 @@ namespace trackingapp_appxam.Views
   [XamlCompilation(XamlCompilationOptions.Compile)]
   public partial class SurveyWebPage : ContentPage
     {
-        private readonly Models.Survey survey;
+        private readonly Survey survey;
         private readonly TaskInstance taskInstance;
         private string SurveyKey => survey.Code + "_" + surveyRequestTimeStamp.ToString();
         private long surveyRequestTimeStamp = 12345;
 
-        public SurveyWebPage(Models.Survey survey, TaskInstance taskInstance)
+        public SurveyWebPage(Survey survey, TaskInstance taskInstance)
         {
             this.survey = survey;
             this.taskInstance = taskInstance;

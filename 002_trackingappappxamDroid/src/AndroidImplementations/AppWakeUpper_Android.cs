@@ -6,6 +6,7 @@
 using System;
 using Firebase.JobDispatcher;
 using trackingapp_appxam.PlatformSpecificInterfaces;
+using trackingapp_appxam.Services;
 
 [assembly: Xamarin.Forms.Dependency(typeof(trackingapp_appxam.Droid.AndroidImplementations.AppWakeUpper_Android))]
 
@@ -27,7 +28,7 @@ namespace trackingapp_appxam.Droid.AndroidImplementations
 
         public void ScheduleWakeup(long timeMs)
         {
-            long currentTimeMs = Services.Utils.CurrentUnixTime;
+            long currentTimeMs = Utils.CurrentUnixTime;
 
             // The window runs from the whole seconds left until the target to 60 seconds later.
             // Example: a target 120,000 ms ahead gives 120 to 180 s. Integer division truncates,

@@ -37,7 +37,7 @@ namespace trackingapp_appxam.Droid.AndroidImplementations
 
             // From API 26, Android requires StartForegroundService to start a service while the
             // app may be in the background.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 activity.StartForegroundService(intent);
             else
                 activity.StartService(intent);

@@ -55,7 +55,7 @@ namespace trackingapp_appxam.Droid.AndroidRenderers
             foreach (var routeCoordinate in formsMap.RouteCoordinates)
             {
                 MarkerOptions markerOptions = new MarkerOptions();
-                markerOptions.SetPosition(new Android.Gms.Maps.Model.LatLng(routeCoordinate.Latitude, routeCoordinate.Longitude));
+                markerOptions.SetPosition(new LatLng(routeCoordinate.Latitude, routeCoordinate.Longitude));
                 NativeMap.AddMarker(markerOptions);
             }
         }
